@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using Callevio.Cache.Server.Interface.Contract;
+using ServerResult = Callevio.Cache.Server.Interface.Contract.ServerResult;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
