@@ -256,9 +256,8 @@ namespace Callevio.Cache.Server
             {
                 if (_regions.ContainsKey(region))
                 {
-                    // On success the schema text is carried in the Code field itself, so callers
-                    // must not treat a non-empty Code as an error for this call.
-                    result.Code = _regions[region].CacheSchema;
+                    // On success the schema text is carried in Schema and Code stays OK.
+                    result.Schema = _regions[region].CacheSchema;
                 }
                 else
                 {

@@ -140,7 +140,7 @@ namespace Callevio.Cache.Server
             {
                 builder.Insert(0, "namespace NS" + id + " {");
                 builder.Append("}");
-                Namespace = id;
+                Namespace = "NS" + id;
             }
 
             foreach (string us in usings)
