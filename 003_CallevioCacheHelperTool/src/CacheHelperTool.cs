@@ -5,11 +5,8 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using Callevio.Cache.Client;
-using Callevio.Cache.Client.Enum;
 using Callevio.Cache.HelperTool.SubForm;
 using Callevio.Cache.Server.Interface.Contract;
-using Callevio.Cache.Server.Interface.Contract.CacheMessage;
-using Callevio.Cache.Server.Interface.Contract.CacheOperation;
 using Callevio.Cache.Server.Interface.Contract.ClientResult;
 using Callevio.Cache.Server.Interface.Contract.ServerResult;
 using Newtonsoft.Json.Linq;
@@ -1100,6 +1097,9 @@ namespace Callevio.Cache.HelperTool
 			this.tstbFilter.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
 			this.tstbFilter.Name = "tstbFilter";
 			this.tstbFilter.Size = new System.Drawing.Size(250, 25);
+			// Mono sizes a ToolStripTextBox by its text alone, so an empty box keeps its
+			// designed width only through the minimum size of its TextBox.
+			this.tstbFilter.TextBox.MinimumSize = new System.Drawing.Size(250, 0);
 			// 
 			// toolStripLabel8
 			// 
@@ -1112,6 +1112,7 @@ namespace Callevio.Cache.HelperTool
 			this.tstbOrder.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
 			this.tstbOrder.Name = "tstbOrder";
 			this.tstbOrder.Size = new System.Drawing.Size(150, 25);
+			this.tstbOrder.TextBox.MinimumSize = new System.Drawing.Size(150, 0);
 			// 
 			// toolStripLabel9
 			// 
@@ -1124,6 +1125,7 @@ namespace Callevio.Cache.HelperTool
 			this.tstbTop.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
 			this.tstbTop.Name = "tstbTop";
 			this.tstbTop.Size = new System.Drawing.Size(50, 25);
+			this.tstbTop.TextBox.MinimumSize = new System.Drawing.Size(50, 0);
 			// 
 			// tsbQuery
 			// 
