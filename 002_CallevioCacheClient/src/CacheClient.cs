@@ -303,7 +303,8 @@ namespace Callevio.Cache.Client
         /// <summary>
         /// Merges a filter answer key by key across servers. The first copy seen for a key is kept
         /// whatever its Time. After that, only a copy with a non-null, strictly later Time replaces
-        /// it. Callers hold the lock on clientResult.
+        /// it. Entries not answered "#_ok", such as a row locked by another session, are left
+        /// out. Callers hold the lock on clientResult.
         /// </summary>
         internal void GetProcess<T>(string server, GetWithFilterClientResult<T, GetWithFilterServerResult> clientResult, GetWithFilterServerResult serverResult)
         {
@@ -311,6 +312,7 @@ namespace Callevio.Cache.Client
             {
                 foreach (KeyValuePair<string, GetServerResult> res in serverResult.Jsons)
                 {
+                    if (res.Value.Code != "#_ok") continue;
                     // Servers answer in no fixed order, so the winner is decided only by Time,
                     // never by which server answered first.
                     if (clientResult.Objects.ContainsKey(res.Key))
@@ -361,6 +363,7 @@ namespace Callevio.Cache.Client
             {
                 foreach (KeyValuePair<string, GetServerResult> res in serverResult.Jsons)
                 {
+                    if (res.Value.Code != "#_ok") continue;
                     if (clientResult.Objects.ContainsKey(res.Key))
                     {
                         if (res.Value.Json.Time != null && res.Value.Json.Time > clientResult.Objects[res.Key].Time)

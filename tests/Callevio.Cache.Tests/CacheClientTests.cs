@@ -150,6 +150,16 @@ namespace Callevio.Cache.Tests
         }
 
         [Fact]
+        public void FilterLeavesOutARowLockedByAnotherSession()
+        {
+            string region = Region(P("ann", 30), P("bob", 50));
+            Assert.NotNull(_client.Get<Person>(region, "bob", "session1", 60).Object);
+            var result = _client.GetWithFilter<Person>(region, "Age > 0");
+            Assert.False(result.HasError);
+            Assert.Equal(new[] { "ann" }, result.Objects.Keys);
+        }
+
+        [Fact]
         public void CountAndCount2()
         {
             string region = Region(P("ann", 30), P("bob", 50));

@@ -63,6 +63,7 @@ namespace Callevio.Cache.Tests
 
             Assert.Equal(new[] { "bob" }, _client.GetWithExtensionAndLock<Person>(_region, "older", "45", "session1", 30).Objects.Keys);
             Assert.Equal(CacheCode.HadBeenLocked, _client.Get<Person>(_region, "bob").ServerResults.Values.Single().Code);
+            Assert.Equal(new[] { "cid" }, _client.GetWithExtension<Person>(_region, "older", "35").Objects.Keys);
         }
 
         [Fact]
