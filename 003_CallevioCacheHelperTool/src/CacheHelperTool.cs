@@ -778,6 +778,7 @@ namespace Callevio.Cache.HelperTool
 
 					// The local schema is removed even when some servers reported an error.
 					_schemas.Remove(tscbRegion.SelectedItem.ToString());
+					_views.Remove(tscbRegion.SelectedItem.ToString());
 
 					RefreshRegionCombox(null);
 				}
