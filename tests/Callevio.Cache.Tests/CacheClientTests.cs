@@ -53,7 +53,7 @@ namespace Callevio.Cache.Tests
             return result.Object == null ? null : result.Object.Data;
         }
 
-        static string Code<T>(Server.Interface.Contract.ClientResult.ClientResult<T> result) where T : Server.Interface.Contract.ServerResult.ServerResult
+        internal static string Code<T>(Server.Interface.Contract.ClientResult.ClientResult<T> result) where T : Server.Interface.Contract.ServerResult.ServerResult
         {
             return result.ServerResults.Values.Single().Code;
         }

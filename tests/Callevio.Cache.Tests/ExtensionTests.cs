@@ -62,7 +62,7 @@ namespace Callevio.Cache.Tests
             Assert.Equal(0L, _client.Count2WithExtension(_region, "named", "nobody").Count);
 
             Assert.Equal(new[] { "bob" }, _client.GetWithExtensionAndLock<Person>(_region, "older", "45", "session1", 30).Objects.Keys);
-            Assert.Equal(CacheCode.HadBeenLocked, _client.Get<Person>(_region, "bob").ServerResults.Values.Single().Code);
+            Assert.Equal(CacheCode.HadBeenLocked, CacheClientTests.Code(_client.Get<Person>(_region, "bob")));
             Assert.Equal(new[] { "cid" }, _client.GetWithExtension<Person>(_region, "older", "35").Objects.Keys);
         }
 
@@ -75,7 +75,7 @@ namespace Callevio.Cache.Tests
 
             var unknown = _client.Schema("nowhere");
             Assert.True(unknown.HasError);
-            Assert.Equal(CacheCode.RegionNotExist, unknown.ServerResults.Values.Single().Code);
+            Assert.Equal(CacheCode.RegionNotExist, CacheClientTests.Code(unknown));
         }
     }
 }
