@@ -429,13 +429,16 @@ namespace Callevio.Cache.Client
                         {
                             result.HasError = true;
                         }
-                    }
 
-                    result.ServerResults.Add(server, serverResult);
+                        result.ServerResults.Add(server, serverResult);
+                    }
                 }
                 catch (Exception ex)
                 {
-                    result.ServerResults.Add(server, new ServerResult { Code = ex.Message });
+                    lock (result)
+                    {
+                        result.ServerResults.Add(server, new ServerResult { Code = ex.Message });
+                    }
                 }
             });
 
@@ -489,13 +492,16 @@ namespace Callevio.Cache.Client
                         {
                             result.HasError = true;
                         }
-                    }
 
-                    result.ServerResults.Add(server, serverResult);
+                        result.ServerResults.Add(server, serverResult);
+                    }
                 }
                 catch (Exception ex)
                 {
-                    result.ServerResults.Add(server, new ServerResult { Code = ex.Message });
+                    lock (result)
+                    {
+                        result.ServerResults.Add(server, new ServerResult { Code = ex.Message });
+                    }
                 }
             });
 
@@ -523,13 +529,16 @@ namespace Callevio.Cache.Client
                         {
                             result.HasError = true;
                         }
-                    }
 
-                    result.ServerResults.Add(server, serverResult);
+                        result.ServerResults.Add(server, serverResult);
+                    }
                 }
                 catch (Exception ex)
                 {
-                    result.ServerResults.Add(server, new SchemaServerResult { Code = ex.Message });
+                    lock (result)
+                    {
+                        result.ServerResults.Add(server, new SchemaServerResult { Code = ex.Message });
+                    }
                 }
             });
 
@@ -557,13 +566,16 @@ namespace Callevio.Cache.Client
                         {
                             result.HasError = true;
                         }
-                    }
 
-                    result.ServerResults.Add(server, serverResult);
+                        result.ServerResults.Add(server, serverResult);
+                    }
                 }
                 catch (Exception ex)
                 {
-                    result.ServerResults.Add(server, new StatisticsServerResult { Code = ex.Message });
+                    lock (result)
+                    {
+                        result.ServerResults.Add(server, new StatisticsServerResult { Code = ex.Message });
+                    }
                 }
             });
 
@@ -590,13 +602,16 @@ namespace Callevio.Cache.Client
                         {
                             result.HasError = true;
                         }
-                    }
 
-                    result.ServerResults.Add(server, serverResult);
+                        result.ServerResults.Add(server, serverResult);
+                    }
                 }
                 catch (Exception ex)
                 {
-                    result.ServerResults.Add(server, new MemoryServerResult { Code = ex.Message });
+                    lock (result)
+                    {
+                        result.ServerResults.Add(server, new MemoryServerResult { Code = ex.Message });
+                    }
                 }
             });
 
@@ -636,13 +651,16 @@ namespace Callevio.Cache.Client
                         {
                             result.HasError = true;
                         }
-                    }
 
-                    result.ServerResults.Add(server, serverResult);
+                        result.ServerResults.Add(server, serverResult);
+                    }
                 }
                 catch (Exception ex)
                 {
-                    result.ServerResults.Add(server, new ServerResult { Code = ex.Message });
+                    lock (result)
+                    {
+                        result.ServerResults.Add(server, new ServerResult { Code = ex.Message });
+                    }
                 }
             });
 
@@ -678,13 +696,16 @@ namespace Callevio.Cache.Client
                         {
                             result.HasError = true;
                         }
-                    }
 
-                    result.ServerResults.Add(server, serverResult);
+                        result.ServerResults.Add(server, serverResult);
+                    }
                 }
                 catch (Exception ex)
                 {
-                    result.ServerResults.Add(server, new ServerResult { Code = ex.Message });
+                    lock (result)
+                    {
+                        result.ServerResults.Add(server, new ServerResult { Code = ex.Message });
+                    }
                 }
             });
 
@@ -720,13 +741,16 @@ namespace Callevio.Cache.Client
                         {
                             result.HasError = true;
                         }
-                    }
 
-                    result.ServerResults.Add(server, serverResult);
+                        result.ServerResults.Add(server, serverResult);
+                    }
                 }
                 catch (Exception ex)
                 {
-                    result.ServerResults.Add(server, new ServerResult { Code = ex.Message });
+                    lock (result)
+                    {
+                        result.ServerResults.Add(server, new ServerResult { Code = ex.Message });
+                    }
                 }
             });
 
@@ -759,7 +783,10 @@ namespace Callevio.Cache.Client
                 }
                 catch (Exception ex)
                 {
-                    result.ServerResults.Add(server, new GetServerResult { Code = ex.Message });
+                    lock (result)
+                    {
+                        result.ServerResults.Add(server, new GetServerResult { Code = ex.Message });
+                    }
                 }
             });
 
@@ -793,7 +820,10 @@ namespace Callevio.Cache.Client
                 }
                 catch (Exception ex)
                 {
-                    result.ServerResults.Add(server, new GetServerResult { Code = ex.Message });
+                    lock (result)
+                    {
+                        result.ServerResults.Add(server, new GetServerResult { Code = ex.Message });
+                    }
                 }
             });
 
@@ -826,7 +856,10 @@ namespace Callevio.Cache.Client
                 }
                 catch (Exception ex)
                 {
-                    result.ServerResults.Add(server, new GetWithFilterServerResult { Code = ex.Message });
+                    lock (result)
+                    {
+                        result.ServerResults.Add(server, new GetWithFilterServerResult { Code = ex.Message });
+                    }
                 }
             });
 
@@ -859,7 +892,10 @@ namespace Callevio.Cache.Client
                 }
                 catch (Exception ex)
                 {
-                    result.ServerResults.Add(server, new GetWithFilterServerResult { Code = ex.Message });
+                    lock (result)
+                    {
+                        result.ServerResults.Add(server, new GetWithFilterServerResult { Code = ex.Message });
+                    }
                 }
             });
 
@@ -891,7 +927,10 @@ namespace Callevio.Cache.Client
                 }
                 catch (Exception ex)
                 {
-                    result.ServerResults.Add(server, new GetWithFilterServerResult { Code = ex.Message });
+                    lock (result)
+                    {
+                        result.ServerResults.Add(server, new GetWithFilterServerResult { Code = ex.Message });
+                    }
                 }
             });
 
@@ -920,7 +959,10 @@ namespace Callevio.Cache.Client
                 }
                 catch (Exception ex)
                 {
-                    result.ServerResults.Add(server, new GetWithFilterServerResult { Code = ex.Message });
+                    lock (result)
+                    {
+                        result.ServerResults.Add(server, new GetWithFilterServerResult { Code = ex.Message });
+                    }
                 }
             });
 
@@ -954,7 +996,10 @@ namespace Callevio.Cache.Client
                 }
                 catch (Exception ex)
                 {
-                    result.ServerResults.Add(server, new GetWithFilterServerResult { Code = ex.Message });
+                    lock (result)
+                    {
+                        result.ServerResults.Add(server, new GetWithFilterServerResult { Code = ex.Message });
+                    }
                 }
             });
 
@@ -986,7 +1031,10 @@ namespace Callevio.Cache.Client
                 }
                 catch (Exception ex)
                 {
-                    result.ServerResults.Add(server, new GetWithFilterServerResult { Code = ex.Message });
+                    lock (result)
+                    {
+                        result.ServerResults.Add(server, new GetWithFilterServerResult { Code = ex.Message });
+                    }
                 }
             });
 
@@ -1018,7 +1066,10 @@ namespace Callevio.Cache.Client
                 }
                 catch (Exception ex)
                 {
-                    result.ServerResults.Add(server, new GetWithFilterServerResult { Code = ex.Message });
+                    lock (result)
+                    {
+                        result.ServerResults.Add(server, new GetWithFilterServerResult { Code = ex.Message });
+                    }
                 }
             });
 
@@ -1050,7 +1101,10 @@ namespace Callevio.Cache.Client
                 }
                 catch (Exception ex)
                 {
-                    result.ServerResults.Add(server, new GetWithFilterServerResult { Code = ex.Message });
+                    lock (result)
+                    {
+                        result.ServerResults.Add(server, new GetWithFilterServerResult { Code = ex.Message });
+                    }
                 }
             });
 
@@ -1083,7 +1137,10 @@ namespace Callevio.Cache.Client
                 }
                 catch (Exception ex)
                 {
-                    result.ServerResults.Add(server, new GetWithExtensionServerResult { Code = ex.Message });
+                    lock (result)
+                    {
+                        result.ServerResults.Add(server, new GetWithExtensionServerResult { Code = ex.Message });
+                    }
                 }
             });
 
@@ -1115,7 +1172,10 @@ namespace Callevio.Cache.Client
                 }
                 catch (Exception ex)
                 {
-                    result.ServerResults.Add(server, new GetWithExtensionServerResult { Code = ex.Message });
+                    lock (result)
+                    {
+                        result.ServerResults.Add(server, new GetWithExtensionServerResult { Code = ex.Message });
+                    }
                 }
             });
 
@@ -1158,7 +1218,10 @@ namespace Callevio.Cache.Client
                 }
                 catch (Exception ex)
                 {
-                    result.ServerResults.Add(server, new CountServerResult { Code = ex.Message });
+                    lock (result)
+                    {
+                        result.ServerResults.Add(server, new CountServerResult { Code = ex.Message });
+                    }
                 }
             });
 
@@ -1200,7 +1263,10 @@ namespace Callevio.Cache.Client
                 }
                 catch (Exception ex)
                 {
-                    result.ServerResults.Add(server, new Count2ServerResult { Code = ex.Message });
+                    lock (result)
+                    {
+                        result.ServerResults.Add(server, new Count2ServerResult { Code = ex.Message });
+                    }
                 }
             });
 
@@ -1243,7 +1309,10 @@ namespace Callevio.Cache.Client
                 }
                 catch (Exception ex)
                 {
-                    result.ServerResults.Add(server, new Count2ServerResult { Code = ex.Message });
+                    lock (result)
+                    {
+                        result.ServerResults.Add(server, new Count2ServerResult { Code = ex.Message });
+                    }
                 }
             });
 
@@ -1283,7 +1352,10 @@ namespace Callevio.Cache.Client
                 }
                 catch (Exception ex)
                 {
-                    result.ServerResults.Add(server, new Count2ServerResult { Code = ex.Message });
+                    lock (result)
+                    {
+                        result.ServerResults.Add(server, new Count2ServerResult { Code = ex.Message });
+                    }
                 }
             });
 
@@ -1319,7 +1391,10 @@ namespace Callevio.Cache.Client
                 }
                 catch (Exception ex)
                 {
-                    result.ServerResults.Add(server, new ServerResult { Code = ex.Message });
+                    lock (result)
+                    {
+                        result.ServerResults.Add(server, new ServerResult { Code = ex.Message });
+                    }
                 }
             });
 
@@ -1353,7 +1428,10 @@ namespace Callevio.Cache.Client
                 }
                 catch (Exception ex)
                 {
-                    result.ServerResults.Add(server, new ServerResult { Code = ex.Message });
+                    lock (result)
+                    {
+                        result.ServerResults.Add(server, new ServerResult { Code = ex.Message });
+                    }
                 }
             });
 
