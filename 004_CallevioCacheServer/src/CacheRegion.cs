@@ -197,26 +197,27 @@ namespace Callevio.Cache.Server
 
 			Type type = obj.GetType();
 			JObject jo = JObject.Parse(obj.ToString());
-			DataRow row = _cache.NewRow();
-			row["_key"] = key;
-			foreach (JToken token in jo.Children())
-			{
-				JProperty p = (JProperty)token;
-				if (_cache.Columns.Contains(p.Name))
-				{
-					JValue v = p.Value as JValue;
-					try
-					{
-						row[p.Name] = v.Value;
-					}
-					catch
-					{
-					}
-				}
-			}
 
             lock (_cache)
             {
+                DataRow row = _cache.NewRow();
+                row["_key"] = key;
+                foreach (JToken token in jo.Children())
+                {
+                    JProperty p = (JProperty)token;
+                    if (_cache.Columns.Contains(p.Name))
+                    {
+                        JValue v = p.Value as JValue;
+                        try
+                        {
+                            row[p.Name] = v.Value;
+                        }
+                        catch
+                        {
+                        }
+                    }
+                }
+
                 if (!_cache.Rows.Contains(key))
                 {
                     _cache.Rows.Add(row);
