@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Callevio.Cache.Server.Interface.Contract;
 using ServerResult = Callevio.Cache.Server.Interface.Contract.ServerResult;
@@ -67,7 +68,7 @@ namespace Callevio.Cache.Server
                     bool f = true;
                     foreach (string sort in view.Value.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
                     {
-                        string s = sort.ToLower().Replace("asc", string.Empty).Replace("desc", string.Empty).Trim();
+                        string s = Regex.Replace(sort.ToLower(), @"\b(asc|desc)\b", string.Empty).Trim();
                         if (!columns.Contains(s))
                         {
                             f = false;

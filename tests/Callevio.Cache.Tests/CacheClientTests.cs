@@ -72,6 +72,15 @@ namespace Callevio.Cache.Tests
         }
 
         [Fact]
+        public void ViewOnAColumnWhoseNameHoldsASortWord()
+        {
+            string region = "r" + Guid.NewGuid().ToString("N");
+            var views = new Dictionary<string, string> { { "byDescription", "Description desc, Name" } };
+            Assert.False(_client.Create(region, "Name;System.String#Description;System.String", views, null).HasError);
+            Assert.Equal("byDescription;Description desc, Name", _client.Statistics().ServerResults.Values.Single().Statistics[region].Views);
+        }
+
+        [Fact]
         public void AddKeepsTheFirstEntry()
         {
             string region = Region(P("ann", 30));
