@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.CodeDom.Compiler;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.IO;
 
 namespace Callevio.Cache.Server
@@ -17,6 +18,8 @@ namespace Callevio.Cache.Server
             TreatWarningsAsErrors = false,
             CompilerOptions = "/optimize"
         };
+
+        private static readonly Regex UsingDirective = new Regex(@"\busing\s+[\w.]+(\s*=\s*[\w.]+)?\s*;");
 
         private CodeDomProvider _provider = CodeDomProvider.CreateProvider("CSharp",
             new Dictionary<string, string> { { "CompilerVersion", "v4.0" } });  
@@ -90,7 +93,7 @@ namespace Callevio.Cache.Server
             {
                 if (!line.TrimStart(new char[0]).StartsWith("//"))
                 {
-                    builder.Append(line);
+                    builder.AppendLine(line);
                 }
             }
 
@@ -102,9 +105,9 @@ namespace Callevio.Cache.Server
             List<string> usings = new List<string>();
             StringBuilder builder = new StringBuilder();
             string source = code;
-            while (source.Contains("using"))
+            while (source != null && UsingDirective.IsMatch(source))
             {
-                int index = source.IndexOf("using");
+                int index = UsingDirective.Match(source).Index;
                 builder.Append(source.Substring(0, index));
                 source = source.Substring(index);
                 index = source.IndexOf(";");

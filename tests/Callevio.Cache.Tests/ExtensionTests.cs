@@ -34,13 +34,26 @@ namespace Callevio.Cache.Tests
             "    }\n" +
             "}\n";
 
+        // A comment after code, and a using statement, are kept in place as code.
+        const string Careful =
+            "using System.Data;\n" +
+            "using System.IO;\n" +
+            "using Callevio.Cache.Extension;\n" +
+            "public class Careful : IExtension\n" +
+            "{\n" +
+            "    public bool Filter(DataRow row, string value) // the name on the first line\n" +
+            "    {\n" +
+            "        using (var reader = new StringReader(value)) { return (string)row[\"Name\"] == reader.ReadLine(); }\n" +
+            "    }\n" +
+            "}\n";
+
         readonly CacheClient _client;
         readonly string _region = "x" + Guid.NewGuid().ToString("N");
 
         public ExtensionTests(Host host)
         {
             _client = new CacheClient(new[] { host.Address }, RAIM.Mode1);
-            var extensions = new Dictionary<string, string> { { "older", Older }, { "named", Named }, { "broken", "public class Broken : IExtension { nonsense }" } };
+            var extensions = new Dictionary<string, string> { { "older", Older }, { "named", Named }, { "broken", "public class Broken : IExtension { nonsense }" }, { "careful", Careful }, { "unfinished", "public class Unfinished : IExtension { nonsense using }" } };
             Assert.False(_client.Create(_region, typeof(Person), null, extensions).HasError);
             foreach (var p in new[] { new Person { Name = "ann", Age = 30 }, new Person { Name = "bob", Age = 50 }, new Person { Name = "cid", Age = 40 } })
                 _client.Add(_region, p.Name, p, TimeSpan.FromMinutes(5));
@@ -49,8 +62,9 @@ namespace Callevio.Cache.Tests
         [Fact]
         public void CompiledExtensionsAreListedAndTheBrokenOneLeftOut()
         {
-            Assert.Equal("older#named", _client.Statistics().ServerResults.Values.Single().Statistics[_region].Extensions);
+            Assert.Equal("older#named#careful", _client.Statistics().ServerResults.Values.Single().Statistics[_region].Extensions);
             Assert.Empty(_client.GetWithExtension<Person>(_region, "broken", "x").Objects);
+            Assert.Equal(new[] { "bob" }, _client.GetWithExtension<Person>(_region, "careful", "bob\nann").Objects.Keys);
         }
 
         [Fact]
