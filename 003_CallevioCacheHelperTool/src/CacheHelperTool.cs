@@ -3,6 +3,7 @@ using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Callevio.Cache.Client;
 using Callevio.Cache.HelperTool.SubForm;
@@ -205,9 +206,10 @@ namespace Callevio.Cache.HelperTool
                                     }
                                     else
                                     {
-                                        // Only scalar JValue values convert here; any other shape
-                                        // throws and the row is skipped by the catch below.
-                                        dr.Add((((jsonValue as JProperty).Value as JValue).Value).ToString());
+                                        // Only scalar JValue values convert here, a null one to an
+                                        // empty cell; any other shape throws and the row is skipped
+                                        // by the catch below.
+                                        dr.Add((((jsonValue as JProperty).Value as JValue).Value)?.ToString());
                                     }
 								}
 							}
@@ -615,7 +617,7 @@ namespace Callevio.Cache.HelperTool
 										// property (case-insensitive) and may appear only once.
 										foreach (var lowerTemp in item.Value.Split(new char[] { ',' },StringSplitOptions.RemoveEmptyEntries)) {
 
-											temp = lowerTemp.ToLower().Replace("asc", string.Empty).Replace("desc", string.Empty).Trim();
+											temp = Regex.Replace(lowerTemp.ToLower(), @"\b(asc|desc)\b", string.Empty).Trim();
 
 											if (!properties.Contains(temp))
 											{
@@ -634,11 +636,12 @@ namespace Callevio.Cache.HelperTool
 											indexs.Add(temp);
 										}
 
-										// Returning here keeps the schema added above in _schemas
-										// but records no views, skips the region refresh and sends
-										// nothing to the servers.
+										// Returning here takes the schema added above out of
+										// _schemas again, so the region can be created anew with
+										// corrected views; nothing is sent to the servers.
 										if (!flg)
 										{
+											_schemas.Remove(form.tstbRegion.Text.Trim());
 											MessageBoxHelper.ShowError("wrong view setting!");
 
 											return;

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
+using Callevio.Cache.Client;
+using Callevio.Cache.Client.Attribute;
 using Callevio.Cache.HelperTool;
 using Callevio.Cache.HelperTool.SubForm;
 using Xunit;
@@ -17,11 +19,86 @@ namespace Callevio.Cache.Tests
         public string Name { get; set; }
     }
 
+    [CacheContract]
+    public class Goods
+    {
+        [CacheMember] public string Name { get; set; }
+        [CacheMember] public string Description { get; set; }
+    }
+
     /// <summary>
-    /// The tool's forms as it joins them; needs a display (xvfb-run).
+    /// The tool's forms as it joins them; needs a display (xvfb-run), and the started host for
+    /// Create and Query.
     /// </summary>
+    [Collection("host")]
     public class HelperToolTests
     {
+        readonly string _address;
+
+        public HelperToolTests(Host host)
+        {
+            _address = host.Address;
+        }
+
+        /// <summary>
+        /// Create a region with a view on Description, first with a wrong view and then corrected,
+        /// and Query it through that view. A timer answers the tool's dialogs: the schema form
+        /// with the given view, the code with OK, and each message box, whose caption is kept.
+        /// </summary>
+        [Fact]
+        public void CreateAgainAfterAWrongViewThenQueryShowsEmptyValues()
+        {
+            string region = "t" + Guid.NewGuid().ToString("N");
+            var views = new Queue<string>(new[] { "Nope desc", "Description desc" });
+            var boxes = new List<string>();
+            var answered = new HashSet<Form>();
+            using (var tool = new CacheHelperTool())
+            using (var timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible && answered.Add(f)).ToList())
+                    {
+                        var schema = form as CreateSchemaForm;
+                        if (schema != null)
+                        {
+                            schema.tstbRegion.Text = region;
+                            var fields = (DataGridView)schema.Controls.Find("dgvSchema", true).Single();
+                            fields.Rows.Add("Name", "string");
+                            fields.Rows.Add("Description", "string");
+                            ((DataGridView)schema.Controls.Find("dgvView", true).Single()).Rows.Add("byDescription", views.Dequeue());
+                            ((CheckBox)schema.Controls.Find("chkSendToServer", true).Single()).Checked = true;
+                        }
+                        else if (!(form is ConfirmSchemaForm))
+                        {
+                            boxes.Add(form.Text);
+                        }
+                        form.DialogResult = DialogResult.OK;
+                    }
+                };
+                timer.Start();
+                tool.Show();
+                var items = tool.Controls.OfType<ToolStrip>().SelectMany(s => s.Items.Cast<ToolStripItem>()).ToList();
+
+                items.Single(i => i.Text == "Create").PerformClick();
+                Assert.Equal(new[] { "Error" }, boxes);
+                items.Single(i => i.Text == "Create").PerformClick();
+                Assert.Equal(new[] { "Error" }, boxes);
+                Assert.Equal(region, ((ToolStripComboBox)items.Single(i => i.Name == "tscbRegion")).SelectedItem);
+
+                var client = new CacheClient(new[] { _address }, RAIM.Mode1);
+                client.Add(region, "a", new Goods { Name = "a", Description = "first" }, TimeSpan.FromMinutes(5));
+                client.Add(region, "n", new Goods { Name = "n" }, TimeSpan.FromMinutes(5));
+                ((ToolStripComboBox)items.Single(i => i.Name == "tscbView")).SelectedItem = "byDescription";
+                items.Single(i => i.Text == "Query").PerformClick();
+
+                Assert.Equal(new[] { "Error" }, boxes);
+                var rows = tool.Controls.OfType<DataGridView>().Single().Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow);
+                Assert.Equal(new[] { "a first", "n " }, rows.Select(r => r.Cells[0].Value + " " + r.Cells[2].Value));
+                tool.Close();
+            }
+        }
+
         [Fact]
         public void MainWindowOpensWithItsImages()
         {
