@@ -105,9 +105,10 @@ namespace Callevio.Cache.Server
             List<string> usings = new List<string>();
             StringBuilder builder = new StringBuilder();
             string source = code;
-            while (source != null && UsingDirective.IsMatch(source))
+            Match directive;
+            while (source != null && (directive = UsingDirective.Match(source)).Success)
             {
-                int index = UsingDirective.Match(source).Index;
+                int index = directive.Index;
                 builder.Append(source.Substring(0, index));
                 source = source.Substring(index);
                 index = source.IndexOf(";");
