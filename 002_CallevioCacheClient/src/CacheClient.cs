@@ -269,7 +269,7 @@ namespace Callevio.Cache.Client
         /// </summary>
         internal void ProcessGet<T>(string server, GetClientResult<T, GetServerResult> clientResult, GetServerResult serverResult)
         {
-            if (serverResult.Code == "#_ok")
+            if (serverResult.Code == CacheCode.OK)
             {
                 if (clientResult.Object == null || (serverResult.Json.Time != null && serverResult.Json.Time > clientResult.Object.Time))
                 {
@@ -289,7 +289,7 @@ namespace Callevio.Cache.Client
                 // make this Add throw.
                 clientResult.ServerResults.Add(server, serverResult);
             }
-            else if (serverResult.Code == "#_key_not_exist" || serverResult.Code == "#_region_not_exist")
+            else if (serverResult.Code == CacheCode.KeyNotExist || serverResult.Code == CacheCode.RegionNotExist)
             {
                 clientResult.ServerResults.Add(server, serverResult);
             }
@@ -308,11 +308,11 @@ namespace Callevio.Cache.Client
         /// </summary>
         internal void GetProcess<T>(string server, GetWithFilterClientResult<T, GetWithFilterServerResult> clientResult, GetWithFilterServerResult serverResult)
         {
-            if (serverResult.Code == "#_ok")
+            if (serverResult.Code == CacheCode.OK)
             {
                 foreach (KeyValuePair<string, GetServerResult> res in serverResult.Jsons)
                 {
-                    if (res.Value.Code != "#_ok") continue;
+                    if (res.Value.Code != CacheCode.OK) continue;
                     // Servers answer in no fixed order, so the winner is decided only by Time,
                     // never by which server answered first.
                     if (clientResult.Objects.ContainsKey(res.Key))
@@ -342,7 +342,7 @@ namespace Callevio.Cache.Client
                     }
                 }
             }
-            else if (serverResult.Code == "#_region_not_exist")
+            else if (serverResult.Code == CacheCode.RegionNotExist)
             {
                 clientResult.ServerResults.Add(server, serverResult);
             }
@@ -359,11 +359,11 @@ namespace Callevio.Cache.Client
         /// </summary>
         internal void GetProcess<T>(string server, GetWithExtensionClientResult<T, GetWithExtensionServerResult> clientResult, GetWithExtensionServerResult serverResult)
         {
-            if (serverResult.Code == "#_ok")
+            if (serverResult.Code == CacheCode.OK)
             {
                 foreach (KeyValuePair<string, GetServerResult> res in serverResult.Jsons)
                 {
-                    if (res.Value.Code != "#_ok") continue;
+                    if (res.Value.Code != CacheCode.OK) continue;
                     if (clientResult.Objects.ContainsKey(res.Key))
                     {
                         if (res.Value.Json.Time != null && res.Value.Json.Time > clientResult.Objects[res.Key].Time)
@@ -391,7 +391,7 @@ namespace Callevio.Cache.Client
                     }
                 }
             }
-            else if (serverResult.Code == "#_region_not_exist")
+            else if (serverResult.Code == CacheCode.RegionNotExist)
             {
                 clientResult.ServerResults.Add(server, serverResult);
             }
@@ -425,7 +425,7 @@ namespace Callevio.Cache.Client
                     // updates to the shared result.
                     lock (result)
                     {
-                        if (serverResult.Code != "#_ok")
+                        if (serverResult.Code != CacheCode.OK)
                         {
                             result.HasError = true;
                         }
@@ -488,7 +488,7 @@ namespace Callevio.Cache.Client
 
                     lock (result)
                     {
-                        if (serverResult.Code != "#_ok")
+                        if (serverResult.Code != CacheCode.OK)
                         {
                             result.HasError = true;
                         }
@@ -525,7 +525,7 @@ namespace Callevio.Cache.Client
 
                     lock (result)
                     {
-                        if (serverResult.Code != "#_ok")
+                        if (serverResult.Code != CacheCode.OK)
                         {
                             result.HasError = true;
                         }
@@ -562,7 +562,7 @@ namespace Callevio.Cache.Client
 
                     lock (result)
                     {
-                        if (serverResult.Code != "#_ok")
+                        if (serverResult.Code != CacheCode.OK)
                         {
                             result.HasError = true;
                         }
@@ -598,7 +598,7 @@ namespace Callevio.Cache.Client
 
                     lock (result)
                     {
-                        if (serverResult.Code != "#_ok")
+                        if (serverResult.Code != CacheCode.OK)
                         {
                             result.HasError = true;
                         }
@@ -647,7 +647,7 @@ namespace Callevio.Cache.Client
                     
                     lock (result)
                     {
-                        if (serverResult.Code != "#_ok")
+                        if (serverResult.Code != CacheCode.OK)
                         {
                             result.HasError = true;
                         }
@@ -692,7 +692,7 @@ namespace Callevio.Cache.Client
 
                     lock (result)
                     {
-                        if (serverResult.Code != "#_ok")
+                        if (serverResult.Code != CacheCode.OK)
                         {
                             result.HasError = true;
                         }
@@ -737,7 +737,7 @@ namespace Callevio.Cache.Client
 
                     lock (result)
                     {
-                        if (serverResult.Code != "#_ok")
+                        if (serverResult.Code != CacheCode.OK)
                         {
                             result.HasError = true;
                         }
@@ -1201,7 +1201,7 @@ namespace Callevio.Cache.Client
 
                     lock (result)
                     {
-                        if (serverResult.Code == "#_ok")
+                        if (serverResult.Code == CacheCode.OK)
                         {
                             // Reading Count.Value on an "#_ok" answer with no count throws
                             // InvalidOperationException. The catch records that as the server's
@@ -1249,7 +1249,7 @@ namespace Callevio.Cache.Client
 
                     lock (result)
                     {
-                        if (serverResult.Code == "#_ok")
+                        if (serverResult.Code == CacheCode.OK)
                         {
                             tempforcount.AddRange(serverResult.AllCacheJsons);
                         }
@@ -1295,7 +1295,7 @@ namespace Callevio.Cache.Client
 
                     lock (result)
                     {
-                        if (serverResult.Code == "#_ok")
+                        if (serverResult.Code == CacheCode.OK)
                         {
                             tempforcount.AddRange(serverResult.AllCacheJsons);
                         }
@@ -1338,7 +1338,7 @@ namespace Callevio.Cache.Client
 
                     lock (result)
                     {
-                        if (serverResult.Code == "#_ok")
+                        if (serverResult.Code == CacheCode.OK)
                         {
                             tempforcount.AddRange(serverResult.AllCacheJsons);
                         }
@@ -1381,7 +1381,7 @@ namespace Callevio.Cache.Client
 
                     lock (result)
                     {
-                        if (serverResult.Code != "#_ok")
+                        if (serverResult.Code != CacheCode.OK)
                         {
                             result.HasError = true;
                         }
@@ -1418,7 +1418,7 @@ namespace Callevio.Cache.Client
 
                     lock (result)
                     {
-                        if (serverResult.Code != "#_ok")
+                        if (serverResult.Code != CacheCode.OK)
                         {
                             result.HasError = true;
                         }

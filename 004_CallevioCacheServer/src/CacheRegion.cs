@@ -7,6 +7,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Callevio.Cache.Server.Interface.Contract;
 using ServerResult = Callevio.Cache.Server.Interface.Contract.ServerResult;
+using CacheCode = Callevio.Cache.Server.Interface.CacheCode;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -343,7 +344,7 @@ namespace Callevio.Cache.Server
             {
                 return new ServerResult.GetServerResult
                 {
-                    Code = "#_had_been_locked"
+                    Code = CacheCode.HadBeenLocked
                 };
             }
         }
@@ -368,7 +369,7 @@ namespace Callevio.Cache.Server
                 {
                     return new ServerResult.GetServerResult
                     {
-                        Code = "#_key_not_exist"
+                        Code = CacheCode.KeyNotExist
                     };
                 }				
 			}

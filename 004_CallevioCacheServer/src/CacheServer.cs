@@ -201,7 +201,7 @@ namespace Callevio.Cache.Server
             {
                 if (_regions.ContainsKey(region))
                 {
-                    result.Code = "#_region_had_exist";
+                    result.Code = CacheCode.RegionHadExist;
                 }
                 else
                 {
@@ -261,7 +261,7 @@ namespace Callevio.Cache.Server
                 }
                 else
                 {
-                    result.Code = "#_region_not_exist";
+                    result.Code = CacheCode.RegionNotExist;
                 }
             }
             return ResultProcessor.SerializeResult(_transferCompressSize, result);
@@ -332,7 +332,7 @@ namespace Callevio.Cache.Server
                             bool added = r.Add(key, obj, expire);
                             if (!added)
                             {
-                                result.Code = "#_key_had_exist";
+                                result.Code = CacheCode.KeyHadExist;
                             }
                         }
                         catch (Exception e)
@@ -344,12 +344,12 @@ namespace Callevio.Cache.Server
                 }
                 else
                 {
-                    result.Code = "#_region_not_exist";
+                    result.Code = CacheCode.RegionNotExist;
                 }
             }
             else
             {
-                result.Code = "#_memory_limit_reached";
+                result.Code = CacheCode.MemoryLimitReached;
             }
             return ResultProcessor.SerializeResult(_transferCompressSize, result);
         }
@@ -429,7 +429,7 @@ namespace Callevio.Cache.Server
             }
             else
             {
-                result.Code = "#_region_not_exist";
+                result.Code = CacheCode.RegionNotExist;
             }
             return ResultProcessor.SerializeResult(_transferCompressSize, result);
         }
@@ -459,7 +459,7 @@ namespace Callevio.Cache.Server
             }
             else
             {
-                result.Code = "#_region_not_exist";
+                result.Code = CacheCode.RegionNotExist;
             }
             return ResultProcessor.SerializeResult(_transferCompressSize, result);
         }
@@ -485,7 +485,7 @@ namespace Callevio.Cache.Server
             }
             else
             {
-                result.Code = "#_region_not_exist";
+                result.Code = CacheCode.RegionNotExist;
             }
             return ResultProcessor.SerializeResult(_transferCompressSize, result);
         }
@@ -511,7 +511,7 @@ namespace Callevio.Cache.Server
             }
             else
             {
-                result.Code = "#_region_not_exist";
+                result.Code = CacheCode.RegionNotExist;
             }
             return ResultProcessor.SerializeResult(_transferCompressSize, result);
         }
@@ -540,7 +540,7 @@ namespace Callevio.Cache.Server
             }
             else
             {
-                result.Code = "#_region_not_exist";
+                result.Code = CacheCode.RegionNotExist;
             }
             return ResultProcessor.SerializeResult(_transferCompressSize, result);
         }
@@ -566,7 +566,7 @@ namespace Callevio.Cache.Server
             }
             else
             {
-                result.Code = "#_region_not_exist";
+                result.Code = CacheCode.RegionNotExist;
             }
             return ResultProcessor.SerializeResult(_transferCompressSize, result);
         }
@@ -592,7 +592,7 @@ namespace Callevio.Cache.Server
             }
             else
             {
-                result.Code = "#_region_not_exist";
+                result.Code = CacheCode.RegionNotExist;
             }
             return ResultProcessor.SerializeResult(_transferCompressSize, result);
         }
@@ -618,7 +618,7 @@ namespace Callevio.Cache.Server
             }
             else
             {
-                result.Code = "#_region_not_exist";
+                result.Code = CacheCode.RegionNotExist;
             }
             return ResultProcessor.SerializeResult(_transferCompressSize, result);
         }
@@ -644,7 +644,7 @@ namespace Callevio.Cache.Server
             }
             else
             {
-                result.Code = "#_region_not_exist";
+                result.Code = CacheCode.RegionNotExist;
             }
             return ResultProcessor.SerializeResult(_transferCompressSize, result);
         }
@@ -670,7 +670,7 @@ namespace Callevio.Cache.Server
             }
             else
             {
-                result.Code = "#_region_not_exist";
+                result.Code = CacheCode.RegionNotExist;
             }
             return ResultProcessor.SerializeResult(_transferCompressSize, result);
         }
@@ -700,7 +700,7 @@ namespace Callevio.Cache.Server
             }
             else
             {
-                result.Code = "#_region_not_exist";
+                result.Code = CacheCode.RegionNotExist;
             }
             return ResultProcessor.SerializeResult(_transferCompressSize, result);
         }
@@ -726,7 +726,7 @@ namespace Callevio.Cache.Server
             }
             else
             {
-                result.Code = "#_region_not_exist";
+                result.Code = CacheCode.RegionNotExist;
             }
             return ResultProcessor.SerializeResult(_transferCompressSize, result);
         }
@@ -752,7 +752,7 @@ namespace Callevio.Cache.Server
             }
             else
             {
-                result.Code = "#_region_not_exist";
+                result.Code = CacheCode.RegionNotExist;
             }
             return ResultProcessor.SerializeResult(_transferCompressSize, result);
         }
@@ -782,7 +782,7 @@ namespace Callevio.Cache.Server
             }
             else
             {
-                result.Code = "#_region_not_exist";
+                result.Code = CacheCode.RegionNotExist;
             }
             return ResultProcessor.SerializeResult(_transferCompressSize, result);
         }
@@ -808,7 +808,7 @@ namespace Callevio.Cache.Server
             }
             else
             {
-                result.Code = "#_region_not_exist";
+                result.Code = CacheCode.RegionNotExist;
             }
             return ResultProcessor.SerializeResult(_transferCompressSize, result);
         }
@@ -834,7 +834,7 @@ namespace Callevio.Cache.Server
             }
             else
             {
-                result.Code = "#_region_not_exist";
+                result.Code = CacheCode.RegionNotExist;
             }
             return ResultProcessor.SerializeResult(_transferCompressSize, result);
         }
