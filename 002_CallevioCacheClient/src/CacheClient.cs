@@ -178,7 +178,7 @@ namespace Callevio.Cache.Client
             
                 foreach(byte b in Encoding.Unicode.GetBytes(region))
                 {
-                    sum += (int)b;
+                    sum += b;
                 }
 
                 if (Mode == RAIM.Mode3)

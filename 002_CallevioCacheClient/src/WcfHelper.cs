@@ -18,7 +18,7 @@ namespace Callevio.Cache.Client
             binding.MaxBufferPoolSize               = 524288;
             binding.MaxBufferSize                   = int.MaxValue;
             binding.MaxConnections                  = 32768;
-            binding.MaxReceivedMessageSize          = 2147483647;
+            binding.MaxReceivedMessageSize          = int.MaxValue;
             binding.ReaderQuotas.MaxDepth           = 256;
             binding.ReaderQuotas.MaxArrayLength     = 4194304;
             binding.ReaderQuotas.MaxBytesPerRead    = 1048576;

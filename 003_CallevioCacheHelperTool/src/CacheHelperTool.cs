@@ -209,7 +209,7 @@ namespace Callevio.Cache.HelperTool
                                         // Only scalar JValue values convert here, a null one to an
                                         // empty cell; any other shape throws and the row is skipped
                                         // by the catch below.
-                                        dr.Add((((jsonValue as JProperty).Value as JValue).Value)?.ToString());
+                                        dr.Add(((jsonValue as JProperty).Value as JValue).Value?.ToString());
                                     }
 								}
 							}

@@ -197,7 +197,6 @@ namespace Callevio.Cache.Server
 		{
 			Interlocked.Increment(ref _operation);
 
-			Type type = obj.GetType();
 			JObject jo = JObject.Parse(obj.ToString());
 
             lock (_cache)

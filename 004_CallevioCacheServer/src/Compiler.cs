@@ -71,8 +71,8 @@ namespace Callevio.Cache.Server
 
         private void CopyReference()
         {
-            Assembly[] assembls = AppDomain.CurrentDomain.GetAssemblies();
-            foreach (Assembly assembly in assembls)
+            Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
+            foreach (Assembly assembly in assemblies)
             {
                 if (!string.IsNullOrEmpty(assembly.Location) &&
                     assembly.Location.ToLower().EndsWith("dll"))
@@ -91,7 +91,7 @@ namespace Callevio.Cache.Server
             StringBuilder builder = new StringBuilder();
             foreach (string line in lines)
             {
-                if (!line.TrimStart(new char[0]).StartsWith("//"))
+                if (!line.TrimStart().StartsWith("//"))
                 {
                     builder.AppendLine(line);
                 }
