@@ -306,7 +306,7 @@ namespace Callevio.Cache.Client
         /// it. Entries not answered "#_ok", such as a row locked by another session, are left
         /// out. Callers hold the lock on clientResult.
         /// </summary>
-        internal void GetProcess<T>(string server, GetWithFilterClientResult<T, GetWithFilterServerResult> clientResult, GetWithFilterServerResult serverResult)
+        internal void ProcessGet<T>(string server, GetWithFilterClientResult<T, GetWithFilterServerResult> clientResult, GetWithFilterServerResult serverResult)
         {
             if (serverResult.Code == CacheCode.OK)
             {
@@ -357,7 +357,7 @@ namespace Callevio.Cache.Client
         /// Same key-by-key merge as the filter overload, applied to answers looked up by extension
         /// value.
         /// </summary>
-        internal void GetProcess<T>(string server, GetWithExtensionClientResult<T, GetWithExtensionServerResult> clientResult, GetWithExtensionServerResult serverResult)
+        internal void ProcessGet<T>(string server, GetWithExtensionClientResult<T, GetWithExtensionServerResult> clientResult, GetWithExtensionServerResult serverResult)
         {
             if (serverResult.Code == CacheCode.OK)
             {
@@ -850,7 +850,7 @@ namespace Callevio.Cache.Client
 
                     lock (result)
                     {
-                        this.GetProcess<T>(server, result, serverResult);
+                        this.ProcessGet<T>(server, result, serverResult);
                         allerror = false;
                     }
                 }
@@ -886,7 +886,7 @@ namespace Callevio.Cache.Client
 
                     lock (result)
                     {
-                        this.GetProcess<T>(server, result, serverResult);
+                        this.ProcessGet<T>(server, result, serverResult);
                         allerror = false;
                     }
                 }
@@ -921,7 +921,7 @@ namespace Callevio.Cache.Client
 
                     lock (result)
                     {
-                        this.GetProcess<T>(server, result, serverResult);
+                        this.ProcessGet<T>(server, result, serverResult);
                         allerror = false;
                     }
                 }
@@ -953,7 +953,7 @@ namespace Callevio.Cache.Client
 
                     lock (result)
                     {
-                        this.GetProcess<T>(server, result, serverResult);
+                        this.ProcessGet<T>(server, result, serverResult);
                         allerror = false;
                     }
                 }
@@ -990,7 +990,7 @@ namespace Callevio.Cache.Client
 
                     lock (result)
                     {
-                        this.GetProcess<T>(server, result, serverResult);
+                        this.ProcessGet<T>(server, result, serverResult);
                         allerror = false;
                     }
                 }
@@ -1025,7 +1025,7 @@ namespace Callevio.Cache.Client
 
                     lock (result)
                     {
-                        this.GetProcess<T>(server, result, serverResult);
+                        this.ProcessGet<T>(server, result, serverResult);
                         allerror = false;
                     }
                 }
@@ -1060,7 +1060,7 @@ namespace Callevio.Cache.Client
 
                     lock (result)
                     {
-                        this.GetProcess<T>(server, result, serverResult);
+                        this.ProcessGet<T>(server, result, serverResult);
                         allerror = false;
                     }
                 }
@@ -1095,7 +1095,7 @@ namespace Callevio.Cache.Client
 
                     lock (result)
                     {
-                        this.GetProcess<T>(server, result, serverResult);
+                        this.ProcessGet<T>(server, result, serverResult);
                         allerror = false;
                     }
                 }
@@ -1131,7 +1131,7 @@ namespace Callevio.Cache.Client
 
                     lock (result)
                     {
-                        this.GetProcess<T>(server, result, serverResult);
+                        this.ProcessGet<T>(server, result, serverResult);
                         allerror = false;
                     }
                 }
@@ -1166,7 +1166,7 @@ namespace Callevio.Cache.Client
 
                     lock (result)
                     {
-                        this.GetProcess<T>(server, result, serverResult);
+                        this.ProcessGet<T>(server, result, serverResult);
                         allerror = false;
                     }
                 }
