@@ -13,7 +13,7 @@ namespace Callevio.Cache.Tests
     public sealed class Host : IDisposable
     {
         public static readonly string Folder = Path.GetFullPath(Path.Combine(
-            AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "001_CallevioCacheServerCmdHost", "bin",
+            AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "Callevio.Cache.Server.CmdHost", "bin",
             new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory).Parent.Name, "net48"));
 
         readonly Process _process;
